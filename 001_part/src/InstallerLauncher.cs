@@ -6,7 +6,7 @@ using System.Security.Cryptography;
 using System.Windows.Forms;
 
 internal class InstallerLauncher {
-    private const string ExpectedScriptHash = "a34236719cd60ce4c25195e1a75cc08cc1c35624509f1a17340ac2cbd3d3c745";
+    private const string ExpectedScriptHash = "6894300edd8fc8c09c9338b46e16fb1727f21d4d7fa6c4d40d005a1f663540b4";
 
     [DllImport("kernel32.dll", CharSet=CharSet.Unicode, SetLastError=true)]
     private static extern bool DeleteFile(string path);
