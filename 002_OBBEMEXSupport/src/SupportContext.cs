@@ -27,7 +27,7 @@ namespace OBBEMEX.Support
             menu.Items.Add(new ToolStripSeparator());
             menu.Items.Add("OBBEMEX Access", null, (o, e) => Launch("https://access.helpdesk.example"));
             menu.Items.Add("Remote Support (Code)", null, (o, e) => OpenSupport());
-            menu.Items.Add("Support Details & Health Check…", null, (o, e) => ShowDetails());
+            menu.Items.Add("Support Details && Health Check…", null, (o, e) => ShowDetails());
             menu.Items.Add(new ToolStripSeparator());
             menu.Items.Add("Email Support", null, (o, e) => Launch("mailto:support@helpdesk.example"));
             menu.Items.Add("Call (555) 555-0100", null, (o, e) => Launch("tel:+15555550100"));
