@@ -6,7 +6,6 @@
 #include "utf16.h"
 
 #define NERR_UserNotFound 2221
-#define ERROR_INVALID_LEVEL 124
 
 /* Level 0 (USER_INFO_0) is a pointer to the user's name, kept after it in the same buffer, which
    the caller frees with NetApiBufferFree. */
@@ -16,7 +15,6 @@ int NetUserGetInfo(const uint16_t *server, const uint16_t *user, int level, void
     size_t size = 0;
     uint16_t **info;
     *buffer = NULL;
-    if (level != 0) return ERROR_INVALID_LEVEL;
     if (!utf16_to_utf8(user, name, sizeof name) || !getpwnam(name)) return NERR_UserNotFound;
     while (user[size++]);
     info = malloc(sizeof *info + size * sizeof *user);
