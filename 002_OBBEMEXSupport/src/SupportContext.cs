@@ -181,6 +181,7 @@ namespace OBBEMEX.Support
         private void ShowDetails()
         {
             string report = BuildReport();
+            using (var font = new Font("Segoe UI", 10F))
             using (var form = new Form())
             using (var details = new TextBox())
             using (var footer = new FlowLayoutPanel())
@@ -202,7 +203,7 @@ namespace OBBEMEX.Support
                 details.Dock = DockStyle.Fill;
                 details.Text = report;
                 details.BackColor = Color.White;
-                details.Font = new Font("Segoe UI", 10F);
+                details.Font = font;
                 details.BorderStyle = BorderStyle.None;
 
                 footer.Dock = DockStyle.Bottom;
