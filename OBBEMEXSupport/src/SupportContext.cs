@@ -149,7 +149,7 @@ namespace OBBEMEX.Support
         private static string BuildReport()
         {
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-            string shortcut = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
+            string publicDesktop = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
             var report = new StringBuilder();
             report.AppendLine("OBBEMEX Support");
             report.AppendLine("Device: " + Environment.MachineName);
@@ -164,7 +164,7 @@ namespace OBBEMEX.Support
             report.AppendLine("Tray app: Running");
             // An empty folder path means the common desktop could not be resolved, which counts as
             // Missing rather than combining with an empty base.
-            report.AppendLine("Public desktop shortcut: " + (shortcut.Length > 0 && File.Exists(Path.Combine(shortcut, "OBBEMEX Access.url")) ? "Present" : "Missing"));
+            report.AppendLine("Public desktop shortcut: " + (publicDesktop.Length > 0 && File.Exists(Path.Combine(publicDesktop, "OBBEMEX Access.url")) ? "Present" : "Missing"));
             report.AppendLine("Action1 service registration: " + RegistryPresence(@"SYSTEM\CurrentControlSet\Services\A1Agent", null));
             report.AppendLine();
             report.AppendLine("These checks confirm local presence only. They do not test administrator privileges, passwords, service health, remote connectivity, device enrollment, or startup after a restart.");
